@@ -29,6 +29,10 @@ namespace HardWareSocketHost
                 STATION = "C",
             };
             SealMessageAndroidBusiness sm = new SealMessageAndroidBusiness();
+            // The page connects to the address that App.config names.
+            WebSocketServer wssv = new WebSocketServer(System.Configuration.ConfigurationManager.AppSettings["WebSocketUrl"]);
+            wssv.AddWebSocketService<WebSocket_Base>("/");
+            wssv.Start();
             // The console test loop runs forever; input other than "0", "1" or "2" is ignored.
             while (true)
             {
