@@ -68,12 +68,12 @@ namespace HardWareSocketHost.Tests
         }
 
         /// <summary>
-        /// Types a console command and returns the first line printed after it that starts with the text given.
+        /// Types a console command and returns the first line printed after it that starts with the text given, if one is.
         /// </summary>
-        public string Type(string command, string start)
+        public string Type(string command, string start = null)
         {
             process.StandardInput.WriteLine(command);
-            return Line(start);
+            return start == null ? null : Line(start);
         }
 
         string Line(string start)
