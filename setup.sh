@@ -10,3 +10,4 @@ service mariadb start
 mariadb -e "CREATE DATABASE IF NOT EXISTS hardware; CREATE USER IF NOT EXISTS 'hardware'@'localhost' IDENTIFIED BY 'hardware'; GRANT ALL ON hardware.* TO 'hardware'@'localhost';"
 mariadb hardware < src/schema.sql
 dotnet build src
+gcc -shared -fPIC -o src/bin/Debug/net10.0/libwinscard.so stubs/winscard.c
