@@ -19,10 +19,7 @@ namespace HardWareSocketHost.Tests
     /// </summary>
     public class Host : IDisposable
     {
-        /// <summary>
-        /// The folder of the built program.
-        /// </summary>
-        public static readonly string Folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../src/bin/Debug/net10.0/"));
+        static readonly string Folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../src/bin/Debug/net10.0/"));
         readonly Process process;
         readonly WebSocket page;
         readonly BlockingCollection<string> lines = new BlockingCollection<string>();
@@ -90,7 +87,6 @@ namespace HardWareSocketHost.Tests
         /// </summary>
         public void Dispose()
         {
-            page.Close();
             process.Kill();
             process.WaitForExit();
         }

@@ -92,9 +92,6 @@ namespace CommonLibrary
             }
         }
 
-        /// <summary>
-        /// 打开App.config所指的数据库，车辆信息的五个字段作参数
-        /// </summary>
         static MySqlCommand Command(string sql, VICSConnectionInfo vics)
         {
             MySqlConnection conn = new MySqlConnection(ConfigurationManager.AppSettings["SealConnectionString"]);
