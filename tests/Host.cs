@@ -33,10 +33,11 @@ namespace HardWareSocketHost.Tests
             process = Process.Start(new ProcessStartInfo("dotnet", "HardWareSocketHost.dll") { WorkingDirectory = Folder, RedirectStandardInput = true, RedirectStandardOutput = true });
             process.OutputDataReceived += (s, e) => lines.Add(e.Data ?? "");
             process.BeginOutputReadLine();
+            string url = Setting("WebSocketUrl");
             for (int i = 0; i < 100 && page?.ReadyState != WebSocketState.Open; i++)
             {
                 Thread.Sleep(200);
-                page = new WebSocket(Setting("WebSocketUrl"));
+                page = new WebSocket(url);
                 page.OnMessage += (s, e) => replies.Add(e.Data);
                 page.Connect();
             }
