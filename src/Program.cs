@@ -231,9 +231,6 @@ namespace HardWareSocketHost
                         {
                             SealMessageAndroidBusiness sm = new SealMessageAndroidBusiness();
                             ret = sm.GetSendMessageBusiness(WebSocket.VICSInfo);
-                            // IsSuccess is forced to true after the call, so the page cannot tell
-                            // a failed send from a successful one by this flag.
-                            ret.IsSuccess = true;//成功
                             this.Send(JsonConvert.SerializeObject(ret));
                         });
                         taskWS04.Start();
