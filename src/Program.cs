@@ -130,9 +130,8 @@ namespace HardWareSocketHost
                                 }
                                 System.Threading.Thread.Sleep(3000);
                                 // The loop repeats only while no UID has been sent, so it stops
-                                // after the first successful read; a read with RtnCode other than
-                                // 1 polls again every 3 seconds.
-                                isPcscSuccess = !retpc.IsSuccess && taskWS01.Status == TaskStatus.Running;
+                                // after the first successful read or once the page has left.
+                                isPcscSuccess = !retpc.IsSuccess && taskWS01.Status == TaskStatus.Running && State == WebSocketState.Open;
                             } while (isPcscSuccess);
                         });
                         taskWS01.Start();
@@ -174,10 +173,10 @@ namespace HardWareSocketHost
                                    this.Send(JsonConvert.SerializeObject(retMonitor));
                                }
                                System.Threading.Thread.Sleep(3000);
-                               // This loop ends once state "2" has closed the control; with state
-                               // "1" it keeps polling, and StartMonitor is retried only while the
-                               // previous attempt reported failure.
-                               isMonitor = taskWS02.Status == TaskStatus.Running && !taskWS02NeedClose;
+                               // This loop ends once state "2" has closed the control or the page
+                               // has left; StartMonitor is retried only while the previous attempt
+                               // reported failure.
+                               isMonitor = taskWS02.Status == TaskStatus.Running && State == WebSocketState.Open && !taskWS02NeedClose;
                            }
                            while (isMonitor);
 
@@ -206,9 +205,8 @@ namespace HardWareSocketHost
 
                                 System.Threading.Thread.Sleep(3000);
                                 // The serial reconnect is retried every 3 seconds until ComReBooth
-                                // reports success, and every attempt, failed or not, is sent to
-                                // the page.
-                                isComRe = taskWS03.Status == TaskStatus.Running && !puan.IsSuccess;
+                                // reports success or the page leaves, and every attempt is sent.
+                                isComRe = taskWS03.Status == TaskStatus.Running && State == WebSocketState.Open && !puan.IsSuccess;
                             } while (isComRe);
 
 
@@ -277,7 +275,7 @@ namespace HardWareSocketHost
                                     
                                 System.Threading.Thread.Sleep(3000);
                                 //taskWS06是用户的会话界面超时或者用户已经关闭退出,获取设备ip地址为空
-                                isSource = taskWS06.Status == TaskStatus.Running && string.IsNullOrEmpty(retMessage.Message);
+                                isSource = taskWS06.Status == TaskStatus.Running && State == WebSocketState.Open && string.IsNullOrEmpty(retMessage.Message);
 
                             } while (isSource);
 
@@ -311,8 +309,8 @@ namespace HardWareSocketHost
                     break;
                 }
             }
-            // Only a task that has finished normally is disposed; a task still looping, faulted or
-            // cancelled is left running after the connection closes.
+            // Only a task that has finished normally is disposed; a loop ends at its next test, as
+            // the session is no longer open.
             if (nb == "ws01" && taskWS01 != null && taskWS01.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
             {
                 taskWS01.Dispose();

@@ -19,7 +19,7 @@ namespace HardWareSocketHost.Tests
     /// </summary>
     public class Host : IDisposable
     {
-        static readonly string Folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../src/bin/Debug/net10.0/"));
+        public static readonly string Folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../src/bin/Debug/net10.0/"));
         readonly Process process;
         readonly WebSocket page;
         readonly BlockingCollection<string> lines = new BlockingCollection<string>();
@@ -81,6 +81,14 @@ namespace HardWareSocketHost.Tests
             {
             }
             return line;
+        }
+
+        /// <summary>
+        /// Closes the page.
+        /// </summary>
+        public void Close()
+        {
+            page.Close();
         }
 
         /// <summary>

@@ -41,5 +41,18 @@ namespace HardWareSocketHost.Tests
                 File.Delete(port);
             }
         }
+
+        [Fact]
+        public void Pcsc03StopsRetryingOnceThePageCloses()
+        {
+            FileInfo log = new FileInfo(Host.Folder + "logs/HardWareSocketHost.log");
+            using Host host = new Host();
+            host.Send("{\"Code\":\"pcsc03\"}");
+            host.Close();
+            long length = log.Length;
+            Thread.Sleep(4000);
+            log.Refresh();
+            Assert.Equal(length, log.Length);
+        }
     }
 }
