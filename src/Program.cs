@@ -147,6 +147,7 @@ namespace HardWareSocketHost
                             dicClient.Add("ws02", ID);
                         }
 
+                        taskWS02NeedClose = false;
                         taskWS02 = new Task(() =>
                        {
                            bool isMonitor = false;
@@ -165,9 +166,8 @@ namespace HardWareSocketHost
                                {
                                    mb.CloseMonitor();
                                    retMonitor.IsSuccess = false;
-                                   // This flag is a field shared by the whole session, so once any
-                                   // pcsc02 request with state "2" sets it, every later monitor
-                                   // loop in this session ends after its first pass.
+                                   // This flag, reset by each pcsc02 request, ends the session's
+                                   // monitor loops.
                                    taskWS02NeedClose = true;
                                    retMonitor.Message = "已关闭监控控件";
                                    this.Send(JsonConvert.SerializeObject(retMonitor));
