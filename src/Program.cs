@@ -196,17 +196,17 @@ namespace HardWareSocketHost
                         taskWS03 = new Task(() =>
                         {
                             MonitorBussiness mb = new MonitorBussiness();
-                            ReturnInfo puan = new ReturnInfo();
+                            ReturnInfo retCom = new ReturnInfo();
                             bool isComRe = false;
                             do
                             {
-                                puan.IsSuccess = mb.ComReBooth();
-                                this.Send(JsonConvert.SerializeObject(puan));
+                                retCom.IsSuccess = mb.ComReBooth();
+                                this.Send(JsonConvert.SerializeObject(retCom));
 
                                 System.Threading.Thread.Sleep(3000);
                                 // The serial reconnect is retried every 3 seconds until ComReBooth
                                 // reports success or the page leaves, and every attempt is sent.
-                                isComRe = taskWS03.Status == TaskStatus.Running && State == WebSocketState.Open && !puan.IsSuccess;
+                                isComRe = taskWS03.Status == TaskStatus.Running && State == WebSocketState.Open && !retCom.IsSuccess;
                             } while (isComRe);
 
 
@@ -297,7 +297,7 @@ namespace HardWareSocketHost
         protected override void OnClose(CloseEventArgs e)
         {
 
-            string nb = string.Empty;
+            string key = string.Empty;
             List<string> keys = dicClient.Keys.ToList();
             for (int i = 0; i < keys.Count; i++)
             {
@@ -305,33 +305,33 @@ namespace HardWareSocketHost
                 // several codes only matches one of them here.
                 if (dicClient[keys[i]] == ID)
                 {
-                    nb = keys[i];
+                    key = keys[i];
                     break;
                 }
             }
             // Only a task that has finished normally is disposed; a loop ends at its next test, as
             // the session is no longer open.
-            if (nb == "ws01" && taskWS01 != null && taskWS01.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
+            if (key == "ws01" && taskWS01 != null && taskWS01.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
             {
                 taskWS01.Dispose();
             }
-            if (nb == "ws02" && taskWS02 != null && taskWS02.Status == TaskStatus.RanToCompletion)
+            if (key == "ws02" && taskWS02 != null && taskWS02.Status == TaskStatus.RanToCompletion)
             {
                 taskWS02.Dispose();
             }
-            if (nb == "ws03" && taskWS03 != null && taskWS03.Status == TaskStatus.RanToCompletion)
+            if (key == "ws03" && taskWS03 != null && taskWS03.Status == TaskStatus.RanToCompletion)
             {
                 taskWS03.Dispose();
             }
-            if (nb == "ws04" && taskWS04 != null && taskWS04.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
+            if (key == "ws04" && taskWS04 != null && taskWS04.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
             {
                 taskWS04.Dispose();
             }
-            if (nb == "ws05" && taskWS05 != null && taskWS05.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
+            if (key == "ws05" && taskWS05 != null && taskWS05.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
             {
                 taskWS05.Dispose();
             }
-            if (nb == "ws06" && taskWS06 != null && taskWS06.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
+            if (key == "ws06" && taskWS06 != null && taskWS06.Status == TaskStatus.RanToCompletion)//判断其他任务是否已经结束
             {
                 taskWS06.Dispose();
             }
