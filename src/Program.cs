@@ -100,10 +100,10 @@ namespace HardWareSocketHost
                 {
                     // The codes are checked one after another rather than as a switch, so a
                     // message triggers at most the one block whose code matches.
-                    WebSocket_Ws WebSocket = JsonConvert.DeserializeObject<WebSocket_Ws>(Data);
+                    WebSocket_Ws request = JsonConvert.DeserializeObject<WebSocket_Ws>(Data);
                     #region  A.	获取读卡器连接状态
                     //A.获取读卡器连接状态
-                    if (WebSocket.Code == "pcsc01")
+                    if (request.Code == "pcsc01")
                     {
                         // Each code records the first session ID that used it; the key is never
                         // replaced or removed, so later sessions do not overwrite the entry.
@@ -139,7 +139,7 @@ namespace HardWareSocketHost
                     #endregion
 
                     # region B.	打开监控控件
-                    if (WebSocket.Code == "pcsc02")
+                    if (request.Code == "pcsc02")
                     {
 
                         if (!dicClient.ContainsKey("ws02"))
@@ -156,13 +156,13 @@ namespace HardWareSocketHost
                            do
                            {
                                MonitorBussiness mb = new MonitorBussiness();
-                               if (WebSocket.MonitorState == "1" && retMonitor.IsSuccess == false)
+                               if (request.MonitorState == "1" && retMonitor.IsSuccess == false)
                                {
                                    retMonitor.IsSuccess = mb.StartMonitor();
                                    retMonitor.Message = "已开启监控控件";
                                    this.Send(JsonConvert.SerializeObject(retMonitor));
                                }
-                               if (WebSocket.MonitorState == "2")
+                               if (request.MonitorState == "2")
                                {
                                    mb.CloseMonitor();
                                    retMonitor.IsSuccess = false;
@@ -186,7 +186,7 @@ namespace HardWareSocketHost
                     #endregion
 
                     #region C.	感应器串口重连
-                    if (WebSocket.Code == "pcsc03")
+                    if (request.Code == "pcsc03")
                     {
 
                         if (!dicClient.ContainsKey("ws03"))
@@ -216,7 +216,7 @@ namespace HardWareSocketHost
                     #endregion
 
                     #region 二、发送封条信息(安卓读取封条信息)
-                    if (WebSocket.Code == "pcsc04")
+                    if (request.Code == "pcsc04")
                     {
                         if (!dicClient.ContainsKey("ws04"))
                         {
@@ -228,7 +228,7 @@ namespace HardWareSocketHost
                         taskWS04 = new Task(() =>
                         {
                             SealMessageAndroidBusiness sm = new SealMessageAndroidBusiness();
-                            ret = sm.GetSendMessageBusiness(WebSocket.VICSInfo);
+                            ret = sm.GetSendMessageBusiness(request.VICSInfo);
                             this.Send(JsonConvert.SerializeObject(ret));
                         });
                         taskWS04.Start();
@@ -236,7 +236,7 @@ namespace HardWareSocketHost
                     #endregion
 
                     #region 三、获取封条信息(安卓返回封条信息)                    
-                    if (WebSocket.Code == "pcsc05")
+                    if (request.Code == "pcsc05")
                     {
                         if (!dicClient.ContainsKey("ws05"))
                         {
@@ -248,14 +248,14 @@ namespace HardWareSocketHost
                         taskWS05 = new Task(() =>
                         {
                             SealMessageAndroidBusiness sm = new SealMessageAndroidBusiness();
-                            Message = sm.ReturnRecivedMessage(WebSocket.VICSInfo);
+                            Message = sm.ReturnRecivedMessage(request.VICSInfo);
                             this.Send(JsonConvert.SerializeObject(Message));
                             
                         });
                         taskWS05.Start();
                     }
 
-                    if (WebSocket.Code == "pcsc06")
+                    if (request.Code == "pcsc06")
                     {
                         if (!dicClient.ContainsKey("ws06"))
                         {
