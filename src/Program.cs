@@ -115,7 +115,7 @@ namespace HardWareSocketHost
                         // loop keeps running but its exit test now reads the newer task's status.
                         taskWS01 = new Task(() =>
                         {
-                            bool isPcscSuccess = false;
+                            bool isPcscPolling = false;
                             ReturnInfo<RtnMessage> retpc = new ReturnInfo<RtnMessage>();
                             do
                             {
@@ -131,8 +131,8 @@ namespace HardWareSocketHost
                                 System.Threading.Thread.Sleep(3000);
                                 // The loop repeats only while no UID has been sent, so it stops
                                 // after the first successful read or once the page has left.
-                                isPcscSuccess = !retpc.IsSuccess && taskWS01.Status == TaskStatus.Running && State == WebSocketState.Open;
-                            } while (isPcscSuccess);
+                                isPcscPolling = !retpc.IsSuccess && taskWS01.Status == TaskStatus.Running && State == WebSocketState.Open;
+                            } while (isPcscPolling);
                         });
                         taskWS01.Start();
                     }
